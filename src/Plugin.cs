@@ -117,11 +117,14 @@ namespace RepairKits
         }
 
         /// <summary>
-        /// This runs every frame, so errors go through ErrorThrottle. The two ticks are isolated so
-        /// that one failing does not stop the other.
+        /// This runs every frame, so errors go through ErrorThrottle. The open key and the two ticks
+        /// are isolated so that one failing does not stop the others.
         /// </summary>
         private void Update()
         {
+            try { RepairWindow.HandleOpenHotkey(); }
+            catch (Exception ex) { ErrorThrottle.Log("수리창 열기 키 처리 중 오류", ex); }
+
             try { RepairWindow.Tick(); }
             catch (Exception ex) { ErrorThrottle.Log("수리창 Tick 중 오류", ex); }
 

@@ -7,7 +7,6 @@ using HarmonyLib;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Unity;
 
 namespace RepairKits.Repair
 {
