@@ -14,6 +14,19 @@ namespace UnityEngine
 
         public virtual string name { get { return m_name; } set { m_name = value; } }
 
+        internal virtual bool IsDestroyed { get { return false; } }
+
+        // As in the engine, a destroyed object compares equal to null.
+        public static bool operator ==(Object a, Object b)
+        {
+            if (ReferenceEquals(a, b)) { return true; }
+            return a is null ? b.IsDestroyed : b is null && a.IsDestroyed;
+        }
+
+        public static bool operator !=(Object a, Object b) { return !(a == b); }
+        public override bool Equals(object other) { return ReferenceEquals(this, other); }
+        public override int GetHashCode() { return base.GetHashCode(); }
+
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
         {
             GameObject go = original.Clone(null);
@@ -57,6 +70,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_components = new List<Component>();
         private bool m_active = true;
+        private bool m_destroyed;
 
         public GameObject(string name, params Type[] components)
         {
@@ -69,6 +83,7 @@ namespace UnityEngine
         private GameObject() { s_live.Add(this); }
 
         public Transform transform { get { return (Transform)m_components[0]; } }
+        internal override bool IsDestroyed { get { return m_destroyed; } }
         public bool activeSelf { get { return m_active; } }
         public bool activeInHierarchy { get { return m_active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
 
@@ -131,6 +146,7 @@ namespace UnityEngine
             transform.SetParent(null, true);
             foreach (Transform child in transform.m_children.ToList()) { child.gameObject.DestroyTree(); }
             s_live.Remove(this);
+            m_destroyed = true;
         }
     }
 
@@ -141,6 +157,7 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform { get { return gameObject.transform; } }
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
+        internal override bool IsDestroyed { get { return gameObject.IsDestroyed; } }
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
 
