@@ -40,7 +40,7 @@ namespace RepairKits.Config
         public static Dictionary<string, KitKind> ParseForcedClassification()
         {
             var result = new Dictionary<string, KitKind>();
-            string raw = ForcedClassification?.Value;
+            string raw = ForcedClassification.Value;
             if (string.IsNullOrWhiteSpace(raw))
             {
                 return result;

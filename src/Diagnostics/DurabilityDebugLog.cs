@@ -7,7 +7,7 @@ namespace RepairKits.Diagnostics
     {
         public static void Log(string category, string itemLabel, float loss, float scaled, float rate, float before, float after)
         {
-            if (RepairKitsConfig.EnableDiagnosticLogs?.Value != true)
+            if (!RepairKitsConfig.EnableDiagnosticLogs.Value)
             {
                 return;
             }
@@ -16,7 +16,7 @@ namespace RepairKits.Diagnostics
 
         public static void LogNoLoss(string category)
         {
-            if (RepairKitsConfig.EnableDiagnosticLogs?.Value != true)
+            if (!RepairKitsConfig.EnableDiagnosticLogs.Value)
             {
                 return;
             }
