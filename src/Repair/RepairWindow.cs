@@ -296,21 +296,21 @@ namespace RepairKits.Repair
         private static void UpdateRatioLabel()
         {
             if (s_ratioLabel == null) { return; }
-            float perChar = 0f;
+            float missingTotal = 0f;
             foreach (var item in s_box.GetInventory().GetAllItems())
             {
                 // Each item adds its missing durability, clamped at zero. With max 200/durability
                 // 150 and max 100/durability 40, the sum is 50 + 60 = 110. A kit at 80.5 rounds up
                 // to 81, giving a red "110/81".
-                perChar += Mathf.Max(0f, item.GetMaxDurability() - item.m_durability);
+                missingTotal += Mathf.Max(0f, item.GetMaxDurability() - item.m_durability);
             }
             // With no kit the right side shows 0.
             float kitHp = s_kit != null ? Mathf.Max(0f, s_kit.m_durability) : 0f;
-            int perCharDisplay = Mathf.CeilToInt(perChar);
+            int missingDisplay = Mathf.CeilToInt(missingTotal);
             int kitHpDisplay = Mathf.CeilToInt(kitHp);
-            s_ratioLabel.text = perCharDisplay > kitHpDisplay
-                ? $"<color=red>{perCharDisplay}</color>/{kitHpDisplay}"
-                : $"{perCharDisplay}/{kitHpDisplay}";
+            s_ratioLabel.text = missingDisplay > kitHpDisplay
+                ? $"<color=red>{missingDisplay}</color>/{kitHpDisplay}"
+                : $"{missingDisplay}/{kitHpDisplay}";
         }
 
         private static void OnRepairClicked()
